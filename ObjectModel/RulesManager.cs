@@ -79,9 +79,10 @@ namespace Microsoft.StaticDriverVerifier.StaticDV.ObjectModel
         {
             HashSet<String> seen = new HashSet<String>(StringComparer.OrdinalIgnoreCase);
             ArrayList rules = new ArrayList();
+            String dataFolder = getDataFolder(sdvPath, driverType);
             foreach (String ruleSet in GetAvailableRuleSets(sdvPath, driverType))
             {
-                foreach (String rule in ReadFile(Path.Combine(getDataFolder(sdvPath, driverType), ruleSet), sdvPath, driverType))
+                foreach (String rule in ReadFile(Path.Combine(dataFolder, ruleSet), sdvPath, driverType))
                 {
                     // Cut at the first dot, as the window does with rule names.
                     String name = rule.Split(new char[] { '.' })[0];

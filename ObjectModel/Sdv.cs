@@ -49,7 +49,6 @@ namespace Microsoft.StaticDriverVerifier.StaticDV.ObjectModel
         public void LoadCacheData(String localAppDataFolder, String currentDirectory)
         {
             String cachePath = Path.Combine(currentDirectory, localAppDataFolder, "Microsoft", "SDV", "sdv-cache.xml");
-            StandaloneLibraries.Clear();
             if (File.Exists(cachePath))
             {
                 StandaloneLibraries.AddRange(((Sdv)XmlFile.Read(typeof(Sdv), cachePath)).StandaloneLibraries);
