@@ -1502,8 +1502,9 @@ namespace SDVController
                 try
                 {
                     proc.Start();
-                    // Standard output is read to the end before WaitForExit, so the child does not
-                    // block on a full output pipe.
+                    // Standard error is drained alongside and standard output is read to the end
+                    // before WaitForExit, so the child does not block on a full pipe.
+                    proc.BeginErrorReadLine();
                     String output = proc.StandardOutput.ReadToEnd();
                     proc.WaitForExit();
                     File.Delete(libPath + "\\runsdvui.cmd");
@@ -1965,8 +1966,12 @@ namespace SDVController
                     new _setButtons(
                         delegate()
                         {
-                            ic1.Items.Refresh();
-                            ic2.Items.Refresh();
+                            // Taken under the workers' lock, so no list changes while the views read it.
+                            lock (this)
+                            {
+                                ic1.Items.Refresh();
+                                ic2.Items.Refresh();
+                            }
 
                             if (errorCount > 0)
                             {
@@ -2747,6 +2752,9 @@ namespace SDVController
                 try
                 {
                     proc.Start();
+                    // Both redirected streams are drained, so the child does not block on a full pipe.
+                    proc.BeginOutputReadLine();
+                    proc.BeginErrorReadLine();
                     proc.WaitForExit();
                     File.Delete(libPath + "\\runsdvui.cmd");
                 }
@@ -2809,6 +2817,7 @@ namespace SDVController
                             try
                             {
                                 proc.Start();
+                                proc.BeginErrorReadLine();
                                 String output = proc.StandardOutput.ReadToEnd();
                                 proc.WaitForExit();
                                 if (!output.Contains("Publishing"))
@@ -3039,9 +3048,16 @@ namespace SDVController
         /// <param name="e"></param>
         private void RuleSets_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // Keeps the selection of the list being left, so returning to "Custom rule selection"
-            // restores it instead of rereading the file.
-            customRules = lastSelectedRules;
+            // Keeps the checked rules when the custom selection is left, so returning to "Custom
+            // rule selection" restores them instead of rereading the file.
+            if (e.RemovedItems.Count > 0 && CustomRuleSelection.Equals(e.RemovedItems[0] as String, StringComparison.InvariantCultureIgnoreCase))
+            {
+                customRules = new ArrayList();
+                foreach (String rule in getSelectedRules())
+                {
+                    customRules.Add(rule.Replace("__", "_"));
+                }
+            }
             updateRuleSelectionButtonStatus();
             updateRuleSelection();
         }
