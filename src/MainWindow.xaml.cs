@@ -1211,21 +1211,21 @@ namespace SDVController
                 {
                     // Without cloud, index i means i+1 threads. With cloud, index i means i
                     // threads, and index 0 is the cloud choice.
-                    int processortoscan = processorCountConfiguration.SelectedIndex + 1;
+                    int threadCount = processorCountConfiguration.SelectedIndex + 1;
                     if(cloudEnabled)
                     {
-                        processortoscan = processorCountConfiguration.SelectedIndex;
+                        threadCount = processorCountConfiguration.SelectedIndex;
                     }
-                    int value = int.Parse(timeout.Text);
-                    int value2 = int.Parse(spaceout.Text);
+                    int timeoutValue = int.Parse(timeout.Text);
+                    int spaceoutValue = int.Parse(spaceout.Text);
                     if (
-                        (processortoscan < 0 && cloudEnabled) ||
-                        (processortoscan < 1 && !cloudEnabled) ||
-                        processortoscan > Environment.ProcessorCount ||
-                        value < Constants.SDV_MINIMUM_TIMEOUT ||
-                        value2 < Constants.SDV_MINIMUM_SPACEOUT ||
-                        value2 > Constants.SDV_MAXIMUM_SPACEOUT ||
-                        value > Constants.SDV_MAXIMUM_TIMEOUT
+                        (threadCount < 0 && cloudEnabled) ||
+                        (threadCount < 1 && !cloudEnabled) ||
+                        threadCount > Environment.ProcessorCount ||
+                        timeoutValue < Constants.SDV_MINIMUM_TIMEOUT ||
+                        spaceoutValue < Constants.SDV_MINIMUM_SPACEOUT ||
+                        spaceoutValue > Constants.SDV_MAXIMUM_SPACEOUT ||
+                        timeoutValue > Constants.SDV_MAXIMUM_TIMEOUT
                         )
                     {
                         System.Windows.MessageBox.Show((String)MainWindow.GetResource("error_resources"),
@@ -1281,23 +1281,23 @@ namespace SDVController
                 // and PM adds 12 except for 12 PM. For example, index 2 with PM gives 15, and
                 // index 11 with AM gives 0.
                 DateTime currentDate = (DateTime)date.SelectedDate;
-                int hours2 = hours.SelectedIndex;
+                int startHour = hours.SelectedIndex;
                 if (!is24Hour)
                 {
-                    hours2++;
+                    startHour++;
                 }
-                if (!is24Hour && ampm.SelectedIndex == 0 && hours2 == 12)
+                if (!is24Hour && ampm.SelectedIndex == 0 && startHour == 12)
                 {
-                    hours2 = 0;
+                    startHour = 0;
                 }
-                else if (!is24Hour && ampm.SelectedIndex == 1 && hours2 != 12)
+                else if (!is24Hour && ampm.SelectedIndex == 1 && startHour != 12)
                 {
-                    hours2 += 12;
+                    startHour += 12;
                 }
                 // Minute entries step by five. For example, index 7 gives 35.
                 int mins = minutes.SelectedIndex * 5;
 
-                startTime = new DateTime(currentDate.Year, currentDate.Month, currentDate.Day, hours2, mins, 0);
+                startTime = new DateTime(currentDate.Year, currentDate.Month, currentDate.Day, startHour, mins, 0);
                 // A start time already past is refused here. A time that passes while the user
                 // confirms is handled in startScheduledSDV, where a negative delay becomes zero.
                 if (startTime < DateTime.Now)
@@ -2004,10 +2004,10 @@ namespace SDVController
 
         private void errorStringProcessor(object sendingProcess, DataReceivedEventArgs outLine)
         {
-            String SingleLine = outLine.Data;
-            if ((SingleLine != null) && (SingleLine.Length > 0))
+            String line = outLine.Data;
+            if ((line != null) && (line.Length > 0))
             {
-                appendTextBox(SingleLine, alertsTextBox);
+                appendTextBox(line, alertsTextBox);
             }
         }
 
@@ -2198,7 +2198,7 @@ namespace SDVController
                     // ends, shows no error.
                     sdvWasKilled = true;
                     sdvWasKilled = true;
-                    int va = killSDV();
+                    int killResult = killSDV();
                     if (resultFileSystemWatcher != null)
                     {
                         resultFileSystemWatcher.Dispose();
@@ -2219,7 +2219,7 @@ namespace SDVController
                     {
                         sdvParentThread = null;
                     }
-                    if (va == Constants.KILL_SUCCESS)
+                    if (killResult == Constants.KILL_SUCCESS)
                     {
                         System.Windows.MessageBox.Show((String)MainWindow.GetResource("message_sdvStopped"),
                             (String)MainWindow.GetResource("caption_sdv"), MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -2708,19 +2708,19 @@ namespace SDVController
         private void cleanLibraries()
         {
             this.Cursor = System.Windows.Input.Cursors.Wait;
-            ArrayList hack = new ArrayList();
-            ArrayList hack2 = new ArrayList();
+            ArrayList selectedLibraryPaths = new ArrayList();
+            ArrayList selectedLibraryItems = new ArrayList();
             // Selected items are copied first, because removing items would change SelectedItems
             // while the loop walks it.
             for (int i = 0; i < this.librariesList.SelectedItems.Count; i++)
             {
                 ListBoxItem li = (ListBoxItem)this.librariesList.SelectedItems[i];
-                hack.Add(li.Content);
-                hack2.Add(li);
+                selectedLibraryPaths.Add(li.Content);
+                selectedLibraryItems.Add(li);
             }
-            for (int i = 0; i < hack.Count; i++)
+            for (int i = 0; i < selectedLibraryPaths.Count; i++)
             {
-                String libraryItem = (String)hack[i];
+                String libraryItem = (String)selectedLibraryPaths[i];
                 String libPath = Path.GetDirectoryName(libraryItem);
 
                 try
@@ -2767,7 +2767,7 @@ namespace SDVController
                     return;
                 }
                 // The library is removed from the list only after its clean ran.
-                this.librariesList.Items.Remove(hack2[i]);
+                this.librariesList.Items.Remove(selectedLibraryItems[i]);
             }
             this.Cursor = System.Windows.Input.Cursors.Arrow;
         }
