@@ -77,7 +77,7 @@ namespace SDVController
         // watchers
         static System.IO.FileSystemWatcher resultFileSystemWatcher = null;
         static System.IO.FileSystemWatcher sdvWatcher = null;
-        static System.IO.FileSystemWatcher sdvWatcher2 = null;
+        static System.IO.FileSystemWatcher sdvDirectoryWatcher = null;
 
         // the current folder that has driver
         private String driverBaseDir = String.Empty;
@@ -197,8 +197,8 @@ namespace SDVController
 
             // The result lists are static and shared with worker threads. Views see changes only
             // through Items.Refresh.
-            ic1.ItemsSource = ruleResults;
-            ic2.ItemsSource = preconditionResults;
+            ruleResultsView.ItemsSource = ruleResults;
+            preconditionResultsView.ItemsSource = preconditionResults;
 
             // Shows the results of a previous run, if any, when the window opens.
             launchResultsView();
@@ -1636,9 +1636,9 @@ namespace SDVController
                 {
                     sdvWatcher.Dispose();
                 }
-                if (sdvWatcher2 != null)
+                if (sdvDirectoryWatcher != null)
                 {
-                    sdvWatcher2.Dispose();
+                    sdvDirectoryWatcher.Dispose();
                 }
                 if (resultFileSystemWatcher != null)
                 {
@@ -1668,15 +1668,15 @@ namespace SDVController
                 {
                     sdvWatcher.Dispose();
                 }
-                if (sdvWatcher2 != null)
+                if (sdvDirectoryWatcher != null)
                 {
-                    sdvWatcher2.Dispose();
+                    sdvDirectoryWatcher.Dispose();
                 }
                 if (resultFileSystemWatcher != null)
                 {
                     resultFileSystemWatcher.Dispose();
                 }
-                sdvWatcher2 = null;
+                sdvDirectoryWatcher = null;
                 sdvWatcher = null;
                 resultFileSystemWatcher = null;
 
@@ -1695,15 +1695,15 @@ namespace SDVController
                 {
                     sdvWatcher.Dispose();
                 }
-                if (sdvWatcher2 != null)
+                if (sdvDirectoryWatcher != null)
                 {
-                    sdvWatcher2.Dispose();
+                    sdvDirectoryWatcher.Dispose();
                 }
                 if (resultFileSystemWatcher != null)
                 {
                     resultFileSystemWatcher.Dispose();
                 }
-                sdvWatcher2 = null;
+                sdvDirectoryWatcher = null;
                 sdvWatcher = null;
                 resultFileSystemWatcher = null;
 
@@ -1728,18 +1728,18 @@ namespace SDVController
         {
             if (e.FullPath.EndsWith("sdv"))
             {
-                if (sdvWatcher2 != null)
+                if (sdvDirectoryWatcher != null)
                 {
-                    sdvWatcher2.Dispose();
+                    sdvDirectoryWatcher.Dispose();
                 }
-                sdvWatcher2 = new FileSystemWatcher()
+                sdvDirectoryWatcher = new FileSystemWatcher()
                 {
                     Path = driverBaseDir + "\\sdv\\",
                 };
-                sdvWatcher2.Created += new FileSystemEventHandler(setupResultProcessor);
-                sdvWatcher2.NotifyFilter = NotifyFilters.DirectoryName;
-                sdvWatcher2.Filter = "results";
-                sdvWatcher2.EnableRaisingEvents = true;
+                sdvDirectoryWatcher.Created += new FileSystemEventHandler(setupResultProcessor);
+                sdvDirectoryWatcher.NotifyFilter = NotifyFilters.DirectoryName;
+                sdvDirectoryWatcher.Filter = "results";
+                sdvDirectoryWatcher.EnableRaisingEvents = true;
             }
         }
 
@@ -1958,9 +1958,9 @@ namespace SDVController
                     ruleResults.Sort(RuleResult.compareResult);
                 }
 
-                // The lists are bound to ic1 and ic2 but are plain Lists, so the views must be
-                // refreshed explicitly. This is posted to the UI thread because this method runs
-                // on a worker thread.
+                // The lists are bound to ruleResultsView and preconditionResultsView but are plain
+                // Lists, so the views must be refreshed explicitly. This is posted to the UI thread
+                // because this method runs on a worker thread.
                 this.Dispatcher.BeginInvoke(
                     System.Windows.Threading.DispatcherPriority.Normal,
                     new _setButtons(
@@ -1969,8 +1969,8 @@ namespace SDVController
                             // Taken under the workers' lock, so no list changes while the views read it.
                             lock (this)
                             {
-                                ic1.Items.Refresh();
-                                ic2.Items.Refresh();
+                                ruleResultsView.Items.Refresh();
+                                preconditionResultsView.Items.Refresh();
                             }
 
                             if (errorCount > 0)
@@ -2207,9 +2207,9 @@ namespace SDVController
                     {
                         sdvWatcher.Dispose();
                     }
-                    if (sdvWatcher2 != null)
+                    if (sdvDirectoryWatcher != null)
                     {
-                        sdvWatcher2.Dispose();
+                        sdvDirectoryWatcher.Dispose();
                     }
                     if (currentProc != null)
                     {
@@ -2451,8 +2451,8 @@ namespace SDVController
             this.setProgressBar(Constants.PROGRESS_BAR_MIN, Constants.PROGRESS_BAR_MAX, 0, ruleProgressBar);
             ruleResults.Clear();
             preconditionResults.Clear();
-            ic1.Items.Refresh();
-            ic2.Items.Refresh();
+            ruleResultsView.Items.Refresh();
+            preconditionResultsView.Items.Refresh();
             alertsTextBox.Clear();
             linesOfCodeCount = 0;
             totalTestsRun = 0;
@@ -2464,7 +2464,7 @@ namespace SDVController
             propertiesToCheckCount = 0;
             resultFileSystemWatcher = null;
             sdvWatcher = null;
-            sdvWatcher2 = null;
+            sdvDirectoryWatcher = null;
             cumulativeOutput = string.Empty;
             tabControl1.SelectedIndex = 0;
             resultsTab.SelectedIndex = 0;
