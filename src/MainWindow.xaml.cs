@@ -501,7 +501,6 @@ namespace SDVController
         private void initializeConfiguration()
         {
             String dataPath = sdvPath + "data\\" + detectedDriverType + "\\";
-            String driverPath = driverBaseDir;
             SlamConfig config = SlamConfig.DESerialize(dataPath, driverBaseDir);
             if (config == null)
             {
@@ -517,9 +516,9 @@ namespace SDVController
             spaceout_default = config.Spaceout;
             // The default timeout and spaceout always come from the installed data folder. A
             // driver's sdv-default.xml overrides only the values shown in the UI.
-            if (File.Exists(driverPath + "\\sdv-default.xml"))
+            if (File.Exists(driverBaseDir + "\\sdv-default.xml"))
             {
-                config = SlamConfig.DESerialize(driverPath, driverBaseDir);
+                config = SlamConfig.DESerialize(driverBaseDir, driverBaseDir);
                 if (config == null)
                 {
                     System.Windows.MessageBox.Show((String)GetResource("error_SdvVariableNotSet"),
@@ -885,12 +884,7 @@ namespace SDVController
         private ArrayList readDefaultRuleFile()
         {
             String sdvUserFilePath = Path.GetFullPath(driverBaseDir) + "\\sdv-user.sdv";
-            ArrayList targetRules = RulesManager.ReadFile(sdvUserFilePath, this.sdvPath, detectedDriverType);
-            foreach (String rule in targetRules)
-            {
-                getNameWithoutExtension(rule);
-            }
-            return targetRules;
+            return RulesManager.ReadFile(sdvUserFilePath, this.sdvPath, detectedDriverType);
         }
 
         /// <summary>
@@ -998,7 +992,7 @@ namespace SDVController
                     CheckBox cb = new CheckBox();
                     // The undoubled rule name is kept in Name, because Content holds the escaped
                     // form.
-                    cb.Name = (String)str;
+                    cb.Name = str;
                     str = String.Empty;
                     // WPF treats a single underscore in content as an access-key marker, so each
                     // "_" is doubled to show literally. For example, "Irql_x" is displayed from
@@ -2197,7 +2191,6 @@ namespace SDVController
                     // Set before killing so checkCompletion, which runs when the killed process
                     // ends, shows no error.
                     sdvWasKilled = true;
-                    sdvWasKilled = true;
                     int killResult = killSDV();
                     if (resultFileSystemWatcher != null)
                     {
@@ -2696,7 +2689,6 @@ namespace SDVController
                 ListBoxItem newItem = new ListBoxItem();
                 newItem.Content = str;
                 newItem.IsTabStop = true;
-                newItem.Content = str;
                 newItem.Name = "lib" + this.librariesList.Items.Count;
                 this.librariesList.Items.Add(newItem);
             }
