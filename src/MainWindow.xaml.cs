@@ -358,13 +358,13 @@ namespace SDVController
                     delegate(int min, int max, int amount, System.Windows.Controls.ProgressBar pb)
                     {
                         pb.Minimum = min;
-                        pb.Maximum = 100;
+                        pb.Maximum = Constants.PROGRESS_BAR_MAX;
                         if (max != 0)
                         {
                             // Scaled to 0..100, with the Maximum fixed at 100 and clamped at 100.
                             // With max equal to 0, amount is used as the value directly, so
                             // callers passing PROGRESS_BAR_MAX fill the bar.
-                            pb.Value = Math.Min(100 * amount / max, 100);
+                            pb.Value = Math.Min(Constants.PROGRESS_BAR_MAX * amount / max, Constants.PROGRESS_BAR_MAX);
                             return;
                         }
                         pb.Value = amount;
@@ -1976,7 +1976,7 @@ namespace SDVController
 
                 // Progress counts rules and properties together. For example, 7 checked out of 20
                 // to check gives 100*7/20 = 35 percent.
-                setProgressBar(0, rulesToCheckCount + propertiesToCheckCount, rulesCheckedCount + propertiesCheckedCount, ruleProgressBar);
+                setProgressBar(Constants.PROGRESS_BAR_MIN, rulesToCheckCount + propertiesToCheckCount, rulesCheckedCount + propertiesCheckedCount, ruleProgressBar);
                 setTextBlock(((String)GetResource("entryPoints")) + entryPointCount, entryPointsFound);
                 // The run counts as complete when the checked rules equal the rules of this run
                 // plus the rules of the previous run that are absent from this one. The results
