@@ -2432,7 +2432,7 @@ namespace SDVController
         }
 
         /// <summary>
-        /// resent result panel - if we call this function, we are going to do a fresh re-run
+        /// reset the result panel - if we call this function, we are going to do a fresh re-run
         /// </summary>
         private void resetResultsPane()
         {
@@ -2606,7 +2606,7 @@ namespace SDVController
         }
 
         /// <summary>
-        //// display help contents when user selects help on UI
+        /// display help contents when user selects help on UI
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
@@ -2617,7 +2617,7 @@ namespace SDVController
         }
 
         /// <summary>
-        //// display help contents when user selects help hyperlink within the UI
+        /// display help contents when user selects help hyperlink within the UI
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
