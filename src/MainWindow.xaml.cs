@@ -2374,8 +2374,7 @@ namespace SDVController
                     File.Delete(fileToWrite);
                 }
 
-                // Returns the checkbox display text, which still has doubled underscores.
-                ArrayList rulesToWrite = getSelectedRules();
+                ArrayList rulesToWrite = getSelectedRuleNames();
 
                 if (rulesToWrite.Count == 0)
                 {
@@ -2384,14 +2383,6 @@ namespace SDVController
                     return false;
                 }
 
-                ArrayList rulesToWriteCopy = rulesToWrite;
-                rulesToWrite = new ArrayList();
-                foreach (String prop in rulesToWriteCopy)
-                {
-                    // Undoes the underscore doubling from populateRules, so the file gets real
-                    // rule names.
-                    rulesToWrite.Add(prop.Replace("__", "_"));
-                }
                 Boolean result = RulesManager.WriteFile(fileToWrite, rulesToWrite, new ArrayList());
 
                 if (!result)
@@ -3034,6 +3025,20 @@ namespace SDVController
         }
 
         /// <summary>
+        /// the checked rules under their real names: getSelectedRules gives the checkbox text, and
+        /// this undoes the underscore doubling of populateRules
+        /// </summary>
+        private ArrayList getSelectedRuleNames()
+        {
+            ArrayList ruleNames = new ArrayList();
+            foreach (String rule in getSelectedRules())
+            {
+                ruleNames.Add(rule.Replace("__", "_"));
+            }
+            return ruleNames;
+        }
+
+        /// <summary>
         /// handle rule set switch - populate check box selection appropriately
         /// </summary>
         /// <param name="sender"></param>
@@ -3044,11 +3049,7 @@ namespace SDVController
             // rule selection" restores them instead of rereading the file.
             if (e.RemovedItems.Count > 0 && CustomRuleSelection.Equals(e.RemovedItems[0] as String, StringComparison.InvariantCultureIgnoreCase))
             {
-                customRules = new ArrayList();
-                foreach (String rule in getSelectedRules())
-                {
-                    customRules.Add(rule.Replace("__", "_"));
-                }
+                customRules = getSelectedRuleNames();
             }
             updateRuleSelectionButtonStatus();
             updateRuleSelection();
